@@ -8,7 +8,6 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using Microsoft.Win32;
 using RSG.Editor.Controls;
-using RSG.Perforce;
 
 
 using fileUtils=MotionBuilderBatcher.fileutils;

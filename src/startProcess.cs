@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using System.IO;
-using RSG.Configuration;
 using RSG.Base.Logging;
 using RSG.Base.Logging.Universal;
 
