@@ -22,7 +22,7 @@ namespace RSG.Base.Logging
 
         public static IUniversalLog CreateUniversalLog(string name)
         {
-            return new UniversalLog(name);
+            return new UniversalLog();
         }
     }
 }
@@ -39,13 +39,6 @@ namespace RSG.Base.Logging.Universal
     internal class UniversalLog : IUniversalLog
     {
         internal event Action<string, string> Logged;
-
-        public string Name { get; private set; }
-
-        public UniversalLog(string name)
-        {
-            Name = name;
-        }
 
         public void Message(string message)
         {
