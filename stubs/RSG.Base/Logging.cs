@@ -63,26 +63,24 @@ namespace RSG.Base.Logging.Universal
     }
 
     /// <summary>
-    /// Writes each message of the log as one line of the file; FlushMode.All flushes every line.
+    /// Writes each message of the log as one line of the file, flushed at once as FlushMode.All,
+    /// the only mode, asks.
     /// </summary>
     public class UniversalLogFile
     {
         private readonly StreamWriter writer;
-        private readonly FlushMode flushMode;
 
         public UniversalLogFile(string path, FileMode mode, FlushMode flushMode, IUniversalLog log, int bufferSize)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             writer = new StreamWriter(new FileStream(path, mode, FileAccess.Write, FileShare.Read), System.Text.Encoding.UTF8, bufferSize);
-            this.flushMode = flushMode;
             ((UniversalLog)log).Logged += Write;
         }
 
         private void Write(string level, string message)
         {
             writer.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1}: {2}", DateTime.Now, level, message);
-            if (flushMode == FlushMode.All)
-                writer.Flush();
+            writer.Flush();
         }
     }
 }

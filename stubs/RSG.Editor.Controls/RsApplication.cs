@@ -31,8 +31,6 @@ namespace RSG.Editor.Controls
     /// </summary>
     public abstract class RsApplication : Application
     {
-        private ApplicationTheme theme;
-
         public abstract string AuthorEmailAddress { get; }
 
         public abstract string UniqueName { get; }
@@ -49,7 +47,6 @@ namespace RSG.Editor.Controls
         /// </summary>
         public void SetTheme(ApplicationTheme theme)
         {
-            this.theme = theme;
         }
 
         public static void OnEntry(RsApplication app, ApplicationMode mode)
