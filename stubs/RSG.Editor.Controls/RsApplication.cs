@@ -61,7 +61,6 @@ namespace RSG.Editor.Controls
                 window.Closing += (sender, e) => SaveLayout(window, layoutFile);
             }
 
-            app.MainWindow = window;
             app.Run(window);
         }
 

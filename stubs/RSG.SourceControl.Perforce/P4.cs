@@ -45,7 +45,8 @@ namespace RSG.SourceControl.Perforce
         }
 
         /// <summary>
-        /// Runs "files" or "sync"; arguments starting with "-" are flags and are passed over.
+        /// Runs "files" or "sync"; arguments starting with "-" are flags and are passed over. Only
+        /// "files" gives records.
         /// </summary>
         public P4RecordSet Run(string command, params string[] args)
         {
@@ -83,11 +84,6 @@ namespace RSG.SourceControl.Perforce
                     string clientFile = LocalPath(CWD, spec);
                     Directory.CreateDirectory(Path.GetDirectoryName(clientFile));
                     File.Copy(LocalPath(root, spec), clientFile, true);
-                    records.Add(new P4Record(new Dictionary<string, string>
-                    {
-                        { "depotFile", spec },
-                        { "clientFile", clientFile }
-                    }));
                 }
             }
             else
