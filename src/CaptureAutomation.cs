@@ -91,13 +91,14 @@ namespace MotionBuilderBatcher
             string Cpath = string.Format("{0}\\ironlib\\lib\\{1}",config.mConfig.ToolsRoot,EXE);
             process.StartInfo.FileName = Cpath;
             // HOST must be set before this call; it is passed as --host.
-            process.StartInfo.Arguments = string.Format("--host {0} {1} {2}", HOST, ARG, DEFAULT_TEMP_FILE);
+            process.StartInfo.Arguments = string.Format("--host {0} {1} \"{2}\"", HOST, ARG, DEFAULT_TEMP_FILE);
             process.StartInfo.WindowStyle = ProcessWindowStyle.Maximized;
             process.StartInfo.UseShellExecute = false;
             process.Start();
             // Waits at most 10 seconds, so the capture may still be running when this returns; the
             // exit code is not read.
             process.WaitForExit(10000);
+            process.Dispose();
         }
     }
 }

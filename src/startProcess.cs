@@ -199,9 +199,9 @@ namespace MotionBuilderBatcher
                 else
                     gLog.Message("Complete sucessfully");
             }
-            catch
+            catch (Exception ex)
             {
-                gLog.Error("Failed");
+                gLog.Error(String.Format("Failed: {0}", ex.Message));
             }
             finally
             {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using Xunit;
 
 namespace MotionBuilderBatcher.Tests
@@ -88,6 +90,63 @@ namespace MotionBuilderBatcher.Tests
             CaptureAutomation.writeScript("//depot/main/c.fbx");
             CaptureAutomation.writeScriptExit();
             Assert.Equal(new[] { @"frame_capture x:\depot\main\c.fbx", "exit" }, File.ReadAllLines(captureFile));
+        }
+
+        [DllImport("libc")]
+        private static extern int open(string path, int flags, int mode);
+        [DllImport("libc")]
+        private static extern int dup(int fd);
+        [DllImport("libc")]
+        private static extern int dup2(int fd, int target);
+        [DllImport("libc")]
+        private static extern int close(int fd);
+
+        /// <summary>
+        /// Runs the action with the standard output of this process, and so of the programs that it
+        /// starts, written to the given file.
+        /// </summary>
+        private static void WithOutputTo(string file, Action action)
+        {
+            int saved = dup(1);
+            int fd = open(file, 0x241, 420); // O_WRONLY | O_CREAT | O_TRUNC, rw-r--r--
+            dup2(fd, 1);
+            close(fd);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                dup2(saved, 1);
+                close(saved);
+            }
+        }
+
+        [Fact]
+        public void CaptureToolReadsTheScriptFromATempFolderWithASpace()
+        {
+            // The script's path is fixed from the user's temp folder when the class loads, so it is
+            // pointed at a temp folder with a space, as under an account name such as "user name".
+            FieldInfo tempFile = typeof(CaptureAutomation).GetField("DEFAULT_TEMP_FILE", BindingFlags.NonPublic | BindingFlags.Static);
+            string userTemp = Path.Combine(temp, "user name");
+            Directory.CreateDirectory(userTemp);
+            string defaultTempFile = (string)tempFile.GetValue(null);
+            tempFile.SetValue(null, Path.Combine(userTemp, "captureTemp.txt"));
+            string output = Path.Combine(temp, "output.txt");
+            try
+            {
+                CaptureAutomation.clearScript();
+                CaptureAutomation.writeScript("//depot/main/a.fbx");
+                CaptureAutomation.writeScriptExit();
+                config.init();
+                CaptureAutomation.HOST = "capture01";
+                WithOutputTo(output, CaptureAutomation.sendtoCapture);
+            }
+            finally
+            {
+                tempFile.SetValue(null, defaultTempFile);
+            }
+            Assert.Contains(@"capture01: frame_capture x:\depot\main\a.fbx", File.ReadAllText(output));
         }
 
         [Fact]
