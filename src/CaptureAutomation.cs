@@ -19,12 +19,12 @@ namespace MotionBuilderBatcher
         /// </summary>
         private static string DEFAULT_TEMP_FILE = string.Format("{0}captureTemp.txt", Path.GetTempPath());
         public static StreamWriter streamFile;
-        private static string _Ip;
+        private static string _Host;
 
         public static string HOST
         {
-            get { return _Ip; }
-            set { MotionBuilderBatcher.CaptureAutomation._Ip = value; }
+            get { return _Host; }
+            set { _Host = value; }
         }
 
         /// <summary>
@@ -58,14 +58,14 @@ namespace MotionBuilderBatcher
         /// </summary>
         static public void writeScript(string filename)
         {
-            string str = fileUtils.toSafePath(filename);
+            string safePath = fileUtils.toSafePath(filename);
             // Example: "//depot/a/b.fbx" becomes "\depot\a\b.fbx", giving the line "frame_capture
             // x:\depot\a\b.fbx".
-            string someString = string.Format("frame_capture x:{0}", str);
+            string command = string.Format("frame_capture x:{0}", safePath);
             // Opens in append mode and closes after one line, so each call adds exactly one
             // command and leaves the file unlocked.
             streamFile = new StreamWriter(DEFAULT_TEMP_FILE, true);
-            streamFile.WriteLine(someString);
+            streamFile.WriteLine(command);
             streamFile.Close();
         }
 
