@@ -37,8 +37,7 @@ namespace MotionBuilderBatcher
 
         protected override Window CreateMainWindow()
         {
-            MainWindow menu = new MainWindow();
-            return menu;
+            return new MainWindow();
         }
     }
 }

@@ -85,11 +85,10 @@ namespace MotionBuilderBatcher
             // Scene files are looked for under the art branch's cutscene "!!scenes" folder.
             string CutsceneFolder = string.Format("{0}/animation/cutscene/!!scenes", project.DefaultBranch.Art);
 
-            List<p4file> p4files = new List<p4file>();
-            p4files = p4Utils.getDepotFiles(CutsceneFolder);
+            List<p4file> p4files = p4Utils.getDepotFiles(CutsceneFolder);
             ICollectionView view = CollectionViewSource.GetDefaultView(p4files);
             // Newest submits first.
-            view.SortDescriptions.Add(new System.ComponentModel.SortDescription("m_Time", ListSortDirection.Descending));
+            view.SortDescriptions.Add(new SortDescription("m_Time", ListSortDirection.Descending));
             lv_fbxfiles.ItemsSource = view;
         }
 
@@ -187,8 +186,8 @@ namespace MotionBuilderBatcher
         {
             // The cast relies on ItemsSource being the dictionary, whose items are KeyValuePair
             // entries.
-            KeyValuePair<string, RSG.Base.Configuration.IProject> x = (KeyValuePair<string, RSG.Base.Configuration.IProject>)this.DLC_PROJECTS.SelectedItem;
-            populateViews(x.Value);
+            KeyValuePair<string, RSG.Base.Configuration.IProject> selectedProject = (KeyValuePair<string, RSG.Base.Configuration.IProject>)this.DLC_PROJECTS.SelectedItem;
+            populateViews(selectedProject.Value);
         }
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
@@ -245,13 +244,12 @@ namespace MotionBuilderBatcher
             {
                 p4Utils.sync(fbxList);
             }
-            MotionBuilderBatcher.CaptureAutomation.clearScript();
+            CaptureAutomation.clearScript();
             foreach (p4file _p4 in lv_fbxfiles.SelectedItems)
             {
-                string path = string.Format("{0}",_p4.m_Fullpath);
-                MotionBuilderBatcher.CaptureAutomation.writeScript(path);
+                CaptureAutomation.writeScript(_p4.m_Fullpath);
             }
-            MotionBuilderBatcher.CaptureAutomation.writeScriptExit();
+            CaptureAutomation.writeScriptExit();
             EndLoadingData();
             // Read after the script is complete; SelectedValue must not be null here.
             CaptureAutomation.HOST = comboBox2.SelectedValue.ToString();
