@@ -40,13 +40,10 @@ namespace MotionBuilderBatcher
             foreach (P4Record record in records.Records)
             {
                 string depotPath = record["depotFile"];
-                string revision = record["rev"];
-                string time = record["time"];
                 // Any depot path containing "face", in any case, is skipped.
                 if (!depotPath.ToLower().Contains("face"))
                 {
-                    p4file p4 = new p4file(record);
-                    flist.Add(p4);
+                    flist.Add(new p4file(record));
                 }
             }
 

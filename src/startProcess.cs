@@ -149,8 +149,7 @@ namespace MotionBuilderBatcher
         private void runMB()
         {
             // The script lands in the startup scripts folder under the chosen script root.
-            // Path.Combine with one argument returns it unchanged.
-            String batFile = System.IO.Path.Combine(string.Format("{0}\\dcc\\motionbuilder2014\\python\\startup\\scripts\\batch.py",mRoot));
+            String batFile = string.Format("{0}\\dcc\\motionbuilder2014\\python\\startup\\scripts\\batch.py",mRoot);
             string message = String.Format("Writing batch file {0}", batFile);
 
             gLog.Warning(message);
@@ -187,7 +186,7 @@ namespace MotionBuilderBatcher
                 gLog.Message(String.Format("Loading File {0}",mbFile));
                 process.StartInfo.FileName = @"C:\Program Files\Autodesk\MotionBuilder 2014\bin\x64\motionbuilder.exe";
                 // The file to open comes from the startup script, not the command line.
-                process.StartInfo.Arguments = String.Format("-suspendMessages");
+                process.StartInfo.Arguments = "-suspendMessages";
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Maximized;
                 process.StartInfo.UseShellExecute = true;
                 process.Start();
