@@ -65,7 +65,7 @@ namespace MotionBuilderBatcher
         /// itself, syncs the file, imports the idle scripts, then opens the file. processStarted
         /// stops a second run.
         /// </summary>
-        private void wrtieEventIdle()
+        private void writeEventIdle()
         {
             excutePythonFile.WriteLine();
             excutePythonFile.WriteLine("def CallbackIdle(eventsource, event):");
@@ -131,7 +131,7 @@ namespace MotionBuilderBatcher
         /// Imports the open-list scripts when the file-open event fires, before the scene loads,
         /// then removes itself so later opens do not repeat them.
         /// </summary>
-        private void writeEvenetFileOpen()
+        private void writeEventFileOpen()
         {
             excutePythonFile.WriteLine();
             excutePythonFile.WriteLine("'''Run scripts before loading scene'''");
@@ -172,9 +172,9 @@ namespace MotionBuilderBatcher
                 excutePythonFile.WriteLine( "processStarted = False" );
                 excutePythonFile.WriteLine();
                 gLog.Message("Executing Idle Process");
-                wrtieEventIdle();
+                writeEventIdle();
                 gLog.Message("Executing Pre Open FIle process");
-                writeEvenetFileOpen();
+                writeEventFileOpen();
                 gLog.Message("Executing Script after File Loaded process");
                 writeEventFileLoaded();
                 excutePythonFile.WriteLine();
