@@ -8,7 +8,7 @@ namespace MotionBuilderBatcher
     /// </summary>
     public class config
     {
-        public static RSG.Base.Configuration.IConfig mConfig;
+        public static IConfig mConfig;
         public static void init()
         {
             mConfig = ConfigFactory.CreateConfig();
